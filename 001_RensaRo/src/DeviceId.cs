@@ -1,0 +1,71 @@
+using Newtonsoft.Json;
+using System;
+using System.Windows.Forms;
+using System.Windows.Forms.VisualStyles;
+using Label = System.Windows.Forms.Label;
+using TextBox = System.Windows.Forms.TextBox;
+
+namespace RensaRo
+{
+    public class DeviceIdItem
+    {
+        public string team { get; set; }
+        public object id { get; set; }
+        public string season { get; set; }
+
+        public override string ToString()
+        {
+            return season + " - " + team;
+        }
+    }
+    public class deviceId
+    {
+        public static SolviNorApi vhapi;
+        public static string ShowDialog(string deviceid, Action<string> callback)
+        {
+            Form prompt = new Form()
+            {
+                Width = 400,
+                Height = 320,
+                FormBorderStyle = FormBorderStyle.FixedSingle,
+                Text = "Assegnazione squadra",
+                StartPosition = FormStartPosition.CenterScreen,
+                MinimizeBox = false,
+                MaximizeBox = false,
+                ShowIcon = false,
+                TopMost = true
+            };
+            PictureBox image = new PictureBox() { Left = 0, Top = 0, Width = 400, Height = 120, BackColor = System.Drawing.Color.White };
+            PictureBox imagel = new PictureBox() { Left = 118, Top = 25, Width = 145, Height = 70, ImageLocation = "belvazo.png", BackColor = System.Drawing.Color.White };
+            Label textLabel = new Label() { Left = 130, Top = 140, Width = 200, Text = "Seleziona dalla lista" };
+            ComboBox textBox = new ComboBox() { Left = 15, Top = 165, Width = 350, Text = deviceid };
+            DeviceIdItem[] devices = vhapi.getApi<DeviceIdItem[]>("Connector/DevicesList");
+            for (var i = 0; i < devices.Length; i++)
+            {
+                textBox.Items.Add(devices[i]);
+            }
+            Button confirmation = new Button() { Text = "Ok", Left = 130, Width = 122 , Height=40, Top = 210, DialogResult = DialogResult.OK };
+            confirmation.Click += (sender, e) => { prompt.Close(); };
+            prompt.FormClosing += (sender, e) => {
+                if (textBox.SelectedItem!=null)
+                {
+                    textBox.Text = (textBox.SelectedItem as DeviceIdItem).id.ToString();
+                }
+                if (textBox.Text.ToString() == "")
+                {
+                    System.Windows.MessageBox.Show("Selezionare una squadra per proseguire", "ATTENZIONE", System.Windows.MessageBoxButton.OK);
+                    ShowDialog(deviceid, callback);
+                    return;
+                }
+                callback(textBox.Text.ToString());
+            };
+            prompt.Controls.Add(textBox);
+            prompt.Controls.Add(textLabel);
+            prompt.Controls.Add(imagel);
+            prompt.Controls.Add(image);            prompt.Controls.Add(confirmation);
+            prompt.AcceptButton = confirmation;
+            return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace RensaRo
+{
+	public class SolviNorStatusCommandArguments
+	{
+		public string N = "";
+
+		public string V = "";
+	}
+}

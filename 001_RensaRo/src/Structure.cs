@@ -1,0 +1,9 @@
+namespace RensaRo
+{
+    class Structure
+    {
+        public Structure()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using ConfigParser;
+
+namespace ScoutSender
+{
+    public partial class DataControl : UserControl
+    {
+        /// <summary>
+        /// Labels start as placeholders; nothing here fills them.
+        /// </summary>
+        public DataControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
