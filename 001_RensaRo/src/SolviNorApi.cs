@@ -338,10 +338,15 @@ namespace RensaRo
                 OnLogoutComplete(this, null);
             }
         }
+        // the only place that opens the (WPF) login window, so the calls above run without WPF
+        private void showLoginWindow()
+        {
+            LoginWindow loginWindow = new LoginWindow(this);
+            loginWindow.ShowDialog();
+        }
         public List<api_v2.DVConnectorMatch> getDVMatches() {
             if (!connected) {
-                LoginWindow loginWindow = new LoginWindow(this);
-                loginWindow.ShowDialog();
+                showLoginWindow();
             }
             List<RensaRo.api_v2.DVConnectorMatch> result = getApi<List<api_v2.DVConnectorMatch>>("DVConnector/Matches");
             if (result != null) {
@@ -359,8 +364,7 @@ namespace RensaRo
         {
             if (!connected)
             {
-                LoginWindow loginWindow = new LoginWindow(this);
-                loginWindow.ShowDialog();
+                showLoginWindow();
             }
             if (mID == 0)
             {
@@ -442,8 +446,7 @@ namespace RensaRo
         {
             if (!connected)
             {
-                LoginWindow loginWindow = new LoginWindow(this);
-                loginWindow.ShowDialog();
+                showLoginWindow();
                 return;
             }
             DownloadFile("DVConnector/Match/" + MatchID.ToString() + "/File", null, destinationFilePath, onDownloaded);

@@ -3,7 +3,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
-using RensaRo.objects;
 using Salaros.Configuration;
 using System.IO;
 using System.Reflection;

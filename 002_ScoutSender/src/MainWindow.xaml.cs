@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.IO.Compression;
 using Newtonsoft.Json;
 using System.Windows.Shell;
-using ConfigParserr;
 using System.Windows.Resources;
 using RensaRo;
 using System.Drawing;
@@ -99,6 +98,17 @@ namespace ScoutSender
             this.DataContext = (rensaRo);
 
             datavolley_path = GetDataVolleyPath();
+
+            // riprendo la sorgente e l'indirizzo SolviNor salvati
+            if (App.config.GetValue("DATAVOLLEY", "source", "") == "usb")
+            {
+                setSource(1);
+            }
+            if (App.config.GetValue("DATAVOLLEY", "source", "") == "folder")
+            {
+                setSource(2, App.config.GetValue("DATAVOLLEY", "path", ""));
+            }
+            rensaRo.url_solvinor = App.config.GetValue("SOLVINOR", "address", "");
 
 
             // registro l'evento rensaRoError

@@ -1,6 +1,4 @@
 using RensaRo;
-using RensaRo.objects;
-using RensaRo.xml_helpers.ParseClasses;
 
 namespace ScoutSender
 {
