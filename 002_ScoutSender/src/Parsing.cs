@@ -66,7 +66,6 @@ namespace ScoutSender
         public string TeamPoint2 = "0";
 
         public State state = new State();
-        internal List<setRow> sets = new List<setRow>();
         internal MatchResult matchResult;
         internal MatchResultPbP matchResultPbP;
         internal Analitycs analitycs;
@@ -371,7 +370,7 @@ namespace ScoutSender
         private static Dictionary<string, List<string[]>> readSections(string path)
         {
             Dictionary<string, List<string[]>> sections = new Dictionary<string, List<string[]>>();
-            List<string[]> rows = null;
+            List<string[]> current = null;
             // DataVolley tiene il file aperto mentre scrive
             using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.Default))
             {
@@ -380,16 +379,21 @@ namespace ScoutSender
                 {
                     if (line.StartsWith("[3"))
                     {
-                        rows = new List<string[]>();
-                        sections[line.Trim()] = rows;
+                        current = new List<string[]>();
+                        sections[line.Trim()] = current;
                     }
-                    else if (rows != null && line.Trim() != "")
+                    else if (current != null && line.Trim() != "")
                     {
-                        rows.Add(line.Split(';'));
+                        current.Add(line.Split(';'));
                     }
                 }
             }
             return sections;
+        }
+
+        private static List<string[]> rows(Dictionary<string, List<string[]>> sections, string name)
+        {
+            return sections.ContainsKey(name) ? sections[name] : new List<string[]>();
         }
 
         private static string field(string[] row, int index)
@@ -425,8 +429,7 @@ namespace ScoutSender
             result.VHD = this.deviceId;
             result.FIVBMatchID = m.FIVBMatchID;
             result.MatchType = m.MatchType;
-            List<setRow> setRows = new List<setRow>();
-            List<string[]> setLines = sections.ContainsKey("[3SET]") ? sections["[3SET]"] : new List<string[]>();
+            List<string[]> setLines = rows(sections, "[3SET]");
             for (int i = 0; i < setLines.Count && i < 5; i++)
             {
                 string[] score = field(setLines[i], 4).Split('-');
@@ -435,7 +438,6 @@ namespace ScoutSender
                     continue;
                 }
                 setRow row = new setRow { set = i + 1, home = number(score[0]), guest = number(score[1]), time = number(field(setLines[i], 5)) };
-                setRows.Add(row);
                 typeof(MatchResult).GetField("Set" + row.set + "Home").SetValue(result, row.home);
                 typeof(MatchResult).GetField("Set" + row.set + "Guest").SetValue(result, row.guest);
                 typeof(MatchResult).GetField("TimeSet" + row.set).SetValue(result, row.time);
@@ -452,11 +454,10 @@ namespace ScoutSender
             PropertyCopier<Match, AnalitycsTeam>.Copy(m, analitycs.home);
             PropertyCopier<Match, AnalitycsTeam>.Copy(m, analitycs.guest);
 
-            List<PbP> rallies = this.readScout(sections.ContainsKey("[3SCOUT]") ? sections["[3SCOUT]"] : new List<string[]>(), m, result, analitycs);
+            List<PbP> rallies = this.readScout(rows(sections, "[3SCOUT]"), m, result, analitycs);
             MatchResultPbP pbp = JsonConvert.DeserializeObject<MatchResultPbP>(JsonConvert.SerializeObject(result));
             pbp.RL = rallies.ToArray();
 
-            this.sets = setRows;
             this.matchResult = result;
             this.matchResultPbP = pbp;
             this.analitycs = analitycs;
@@ -473,7 +474,7 @@ namespace ScoutSender
         {
             Team team = new Team { MatchID = number(m.MatchID), MatchType = m.MatchType, TeamID = number(field(teamRow, 0)), FIVBMatchID = m.FIVBMatchID, TeamName = field(teamRow, 1), CoachName = field(teamRow, 3), AssistantCoachName = field(teamRow, 4) };
             List<Roster> players = new List<Roster>();
-            foreach (string[] p in sections.ContainsKey(section) ? sections[section] : new List<string[]>())
+            foreach (string[] p in rows(sections, section))
             {
                 // squadra;numero;indice;zone di partenza dei set 1-5;id;cognome;nome;soprannome;ruolo speciale (L o C)
                 string role = field(p, 12);
