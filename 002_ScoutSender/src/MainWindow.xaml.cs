@@ -100,11 +100,12 @@ namespace ScoutSender
             datavolley_path = GetDataVolleyPath();
 
             // riprendo la sorgente e l'indirizzo SolviNor salvati
-            if (App.config.GetValue("DATAVOLLEY", "source", "") == "usb")
+            string source = App.config.GetValue("DATAVOLLEY", "source", "");
+            if (source == "usb")
             {
                 setSource(1);
             }
-            if (App.config.GetValue("DATAVOLLEY", "source", "") == "folder")
+            if (source == "folder")
             {
                 setSource(2, App.config.GetValue("DATAVOLLEY", "path", ""));
             }
