@@ -45,6 +45,10 @@ namespace ScoutSender
             try
             {
                 port = int.Parse(inpPort.Text);
+                if (port < IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
+                {
+                    port = 80;
+                }
             }
             catch (Exception)
             {

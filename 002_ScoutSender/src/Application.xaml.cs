@@ -6,6 +6,8 @@ using Newtonsoft.Json.Linq;
 using Salaros.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace ScoutSender
 {
@@ -117,6 +119,27 @@ namespace ScoutSender
         public static void saveConfig()
         {
             config.Save(path_config_file);
+        }
+
+        /// <summary>
+        /// The saved password is encrypted with DPAPI for the current Windows user; a value that
+        /// does not decrypt (one written by hand in plain text) is read as it is.
+        /// </summary>
+        public static string protect(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        public static string unprotect(string password)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return password;
+            }
         }
 
         public static bool checkUpdate()

@@ -60,7 +60,7 @@ namespace ScoutSender
                 URL_BASE_SOLVINORAPI = App.config.GetValue("WEBSERVER", "endpoint","");
             }
 
-            solviNorApi = new RensaRo.SolviNorApi(URL_BASE_SOLVINORAPI, App.config.GetValue("SERVER", "username"), App.config.GetValue("SERVER", "password"), XSERVICEKEY, App.config.GetValue("DATAVOLLEY", "deviceid",""));
+            solviNorApi = new RensaRo.SolviNorApi(URL_BASE_SOLVINORAPI, App.config.GetValue("SERVER", "username"), App.unprotect(App.config.GetValue("SERVER", "password")), XSERVICEKEY, App.config.GetValue("DATAVOLLEY", "deviceid",""));
             solviNorApi.base_directory = App.base_directory;
             solviNorApi.XSERVICESOFTWARE = "DV";
             solviNorApi.OnLoginComplete += new EventHandler(SolviNorApi_OnLoginComplete);
@@ -149,9 +149,9 @@ namespace ScoutSender
             this.rensaRo.user = this.solviNorApi.username;
             this.rensaRo.XSERVICETOKEN = this.solviNorApi.XSERVICETOKEN;
             this.rensaRo.notifyChanged();
-            //Store Credentials for reuse
+            //Store Credentials for reuse, the password encrypted for the Windows user
             App.config.SetValue("SERVER", "username", this.solviNorApi.username);
-            App.config.SetValue("SERVER", "password", this.solviNorApi.password);
+            App.config.SetValue("SERVER", "password", App.protect(this.solviNorApi.password));
             App.config.Save();
         }
 
