@@ -39,7 +39,8 @@ namespace RensaRo
             PictureBox imagel = new PictureBox() { Left = 118, Top = 25, Width = 145, Height = 70, ImageLocation = "belvazo.png", BackColor = System.Drawing.Color.White };
             Label textLabel = new Label() { Left = 130, Top = 140, Width = 200, Text = "Seleziona dalla lista" };
             ComboBox textBox = new ComboBox() { Left = 15, Top = 165, Width = 350, Text = deviceid };
-            DeviceIdItem[] devices = vhapi.getApi<DeviceIdItem[]>("Connector/DevicesList");
+            // without the server the list is empty and the ID can still be typed
+            DeviceIdItem[] devices = vhapi.getApi<DeviceIdItem[]>("Connector/DevicesList") ?? new DeviceIdItem[0];
             for (var i = 0; i < devices.Length; i++)
             {
                 textBox.Items.Add(devices[i]);
@@ -54,7 +55,7 @@ namespace RensaRo
                 if (textBox.Text.ToString() == "")
                 {
                     System.Windows.MessageBox.Show("Selezionare una squadra per proseguire", "ATTENZIONE", System.Windows.MessageBoxButton.OK);
-                    ShowDialog(deviceid, callback);
+                    e.Cancel = true;
                     return;
                 }
                 callback(textBox.Text.ToString());
@@ -64,7 +65,10 @@ namespace RensaRo
             prompt.Controls.Add(imagel);
             prompt.Controls.Add(image);            prompt.Controls.Add(confirmation);
             prompt.AcceptButton = confirmation;
-            return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
+            using (prompt)
+            {
+                return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
+            }
         }
 
     }

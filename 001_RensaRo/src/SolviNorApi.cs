@@ -44,7 +44,7 @@ namespace RensaRo
         private long _totalBytesLength;
         private long _transferredBytes;
 
-        private int _transferredPercents => (int)((100 * _transferredBytes) / _totalBytesLength);
+        private int _transferredPercents => _totalBytesLength > 0 ? (int)((100 * _transferredBytes) / _totalBytesLength) : 0;
         public string base_directory = "";
         private string URL_API_V2 = "https://services.example/api/v2/";
         private string XSERVICEUSERKEY = "";
@@ -148,11 +148,15 @@ namespace RensaRo
                     stream.Write(data, 0, data.Length);
                 }
             }
-            catch (WebException)
+            catch (WebException exception)
             {
+                Console.WriteLine(exception.Message);
+                return default(T);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Console.WriteLine(exception.Message);
+                return default(T);
             }
             try
             {
@@ -175,9 +179,11 @@ namespace RensaRo
             }
             catch (WebException exception)
             {
+                Console.WriteLine(exception.Message);
             }
             catch (Exception exception)
             {
+                Console.WriteLine(exception.Message);
             }
 
             return default(T);
@@ -191,9 +197,9 @@ namespace RensaRo
                 qs = string.Join("&", args);
             }
             var url = URL_API_V2 + path + (qs != "" ? "?" + qs : "");
+            var httpClient = new HttpClient();
             try
             {
-                var httpClient = new HttpClient();
                 var form = new MultipartFormDataContent();
 
                 var fileContents = File.ReadAllBytes(file_path);
@@ -206,7 +212,6 @@ namespace RensaRo
                 form.Add(new ByteArrayContent(fileContents, 0, fileContents.Length), "file", fileInfo.FullName);
                 HttpResponseMessage result = await httpClient.PostAsync(url, form);
                 result.EnsureSuccessStatusCode();
-                httpClient.Dispose();
                 string responseContent = result.Content.ReadAsStringAsync().Result;
                 onComplete(responseContent == "true");
             }
@@ -214,6 +219,10 @@ namespace RensaRo
             {
                 Console.WriteLine("ERROR: error to send log to server. "+ex.Message);
                 onComplete(false);
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
         }
         public void DownloadFile(string path, List<string> args = null, string destinationFilePath = null, Action<string> OnDownloaded=null)

@@ -53,6 +53,7 @@ namespace RensaRo
         System.Threading.Timer timerCheckInternet;
         System.Threading.Timer timerCheckLocalIP;
         SolviNorStatus solviNorStatus;
+        readonly object statusLock = new object();
 
         public delegate void onErrorEvent(object sender, int error_code);
         public event onErrorEvent onError;
@@ -82,14 +83,17 @@ namespace RensaRo
 
         /* CALLED WHEN WINDOWS LOGOFF OR SHUTDOWN */
         private void OnSessionEnded(object sender, Microsoft.Win32.SessionEndedEventArgs e) {
-            switch (e.Reason)
+            if (this.connector != null)
             {
-                case Microsoft.Win32.SessionEndReasons.Logoff: //LogOff
-                    this.connector.statusServerMessage = "Logoff Windows";
-                    break;
-                case Microsoft.Win32.SessionEndReasons.SystemShutdown: //SystemShutdown
-                    this.connector.statusServerMessage = "Windows shutdown";
-                    break;
+                switch (e.Reason)
+                {
+                    case Microsoft.Win32.SessionEndReasons.Logoff: //LogOff
+                        this.connector.statusServerMessage = "Logoff Windows";
+                        break;
+                    case Microsoft.Win32.SessionEndReasons.SystemShutdown: //SystemShutdown
+                        this.connector.statusServerMessage = "Windows shutdown";
+                        break;
+                }
             }
             this.sendToCloud();
         }
@@ -126,7 +130,10 @@ namespace RensaRo
 
         private void OnTimerSendToCloud2Elapsed(Object state)
         {
-            Thread.CurrentThread.Name = "timerSendToCloud2";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "timerSendToCloud2";
+            }
             this.sendToCloud2();
             timerSendToCloud2.Change(TIMER_SEND2, Timeout.Infinite);
         }
@@ -138,7 +145,10 @@ namespace RensaRo
 
         private void OnTimerSendToCloudElapsed(Object state)
         {
-            Thread.CurrentThread.Name = "TimerSendVolleyStatus";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "TimerSendVolleyStatus";
+            }
             this.sendToCloud();
             timerSendToSolviNor.Change(TIMER_SEND, Timeout.Infinite);
         }
@@ -150,7 +160,10 @@ namespace RensaRo
 
         private void OnTimeCheckInternetElapsed(Object state)
         {
-            Thread.CurrentThread.Name = "TimerCheckInternetSpeed";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "TimerCheckInternetSpeed";
+            }
             this.CheckInternetSpeed();
             this.timerCheckInternet.Change(TIMER_CHECKINTERNET, Timeout.Infinite);
         }
@@ -163,7 +176,10 @@ namespace RensaRo
 
         private void OnTimerLocalIPElapsed(Object state)
         {
-            Thread.CurrentThread.Name = "TimerCheckLocalIp";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "TimerCheckLocalIp";
+            }
             this.getLocalIpAddress();
             this.timerCheckLocalIP.Change(TIMER_CHECKLOCALIP, Timeout.Infinite);
         }
@@ -175,62 +191,67 @@ namespace RensaRo
             //Numero Versione dell'applicazione
             string version = APPVERSION.Major.ToString() + "." + APPVERSION.Minor.ToString() + "." + APPVERSION.Build.ToString();
 
-            //Stato dell'SolviNor
-            this.solviNorStatus = new SolviNorStatus();
-            this.solviNorStatus.VHD = this.VHD;
-            this.solviNorStatus.Desc = this.APPDESCRIPTION;
-            this.solviNorStatus.Rel = version;
-            this.solviNorStatus.Inf = "";
-            this.solviNorStatus.IP = this.public_ip;
-            this.solviNorStatus.LIP = this.local_ip;
-            this.solviNorStatus.MA = this.local_mac;
-            this.solviNorStatus.CT = this.connection_type;
-            this.solviNorStatus.CS = (int)this.connection_speed;
-            this.solviNorStatus.ASt = new List<AppStatus>();
-
-            //Stato della AppStatus
-            AppStatus stApp = new AppStatus();
-            stApp.VHD = this.solviNorStatus.VHD;
-            stApp.ARel = this.solviNorStatus.Rel;
-            stApp.AC = this.APPCODE;
-
-            if (this.connector != null)
+            // sendToCloud2 serializes the same status from another timer: it waits for it to be whole
+            string serializedStatus;
+            lock (this.statusLock)
             {
-                this.solviNorStatus.LU = this.connector.appLastUpdate;
-                this.solviNorStatus.St = this.connector.appstatus;
+                //Stato dell'SolviNor
+                this.solviNorStatus = new SolviNorStatus();
+                this.solviNorStatus.VHD = this.VHD;
+                this.solviNorStatus.Desc = this.APPDESCRIPTION;
+                this.solviNorStatus.Rel = version;
+                this.solviNorStatus.Inf = "";
+                this.solviNorStatus.IP = this.public_ip;
+                this.solviNorStatus.LIP = this.local_ip;
+                this.solviNorStatus.MA = this.local_mac;
+                this.solviNorStatus.CT = this.connection_type;
+                this.solviNorStatus.CS = (int)this.connection_speed;
+                this.solviNorStatus.ASt = new List<AppStatus>();
 
-                stApp.Inf = this.connector.statusServerMessage;
+                //Stato della AppStatus
+                AppStatus stApp = new AppStatus();
+                stApp.VHD = this.solviNorStatus.VHD;
+                stApp.ARel = this.solviNorStatus.Rel;
+                stApp.AC = this.APPCODE;
 
-                if (this.connector.match != null)
+                if (this.connector != null)
                 {
-                    stApp.MID = (this.connector.match.MatchID == null || this.connector.match.MatchID == "") ? "0" : this.connector.match.MatchID;
+                    this.solviNorStatus.LU = this.connector.appLastUpdate;
+                    this.solviNorStatus.St = this.connector.appstatus;
 
-                    stApp.FID = this.connector.match.FIVBMatchID;                    
-                    stApp.HP = this.connector.match.scoreA;
-                    stApp.GP = this.connector.match.scoreB;
-                    stApp.SN = this.connector.match.set;
+                    stApp.Inf = this.connector.statusServerMessage;
+
+                    if (this.connector.match != null)
+                    {
+                        stApp.MID = (this.connector.match.MatchID == null || this.connector.match.MatchID == "") ? "0" : this.connector.match.MatchID;
+
+                        stApp.FID = this.connector.match.FIVBMatchID;                    
+                        stApp.HP = this.connector.match.scoreA;
+                        stApp.GP = this.connector.match.scoreB;
+                        stApp.SN = this.connector.match.set;
+                    }
                 }
+                else
+                {
+                    this.solviNorStatus.LU = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
+                    this.solviNorStatus.St = 0;
+                    stApp.Inf = "Classi del connector non avviate";
+
+                    stApp.MID = "0";
+                    stApp.HP = 0;
+                    stApp.GP = 0;
+                    stApp.SN = 0;
+                }
+
+                stApp.LU = this.solviNorStatus.LU;
+                stApp.LA_L = this.solviNorStatus.LU;
+                stApp.St = this.solviNorStatus.St;
+
+                this.solviNorStatus.ASt.Add(stApp);
+
+                //Json dell'stato
+                serializedStatus = JsonConvert.SerializeObject(this.solviNorStatus);
             }
-            else
-            {
-                this.solviNorStatus.LU = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
-                this.solviNorStatus.St = 0;
-                stApp.Inf = "Classi del connector non avviate";
-
-                stApp.MID = "0";
-                stApp.HP = 0;
-                stApp.GP = 0;
-                stApp.SN = 0;
-            }
-
-            stApp.LU = this.solviNorStatus.LU;
-            stApp.LA_L = this.solviNorStatus.LU;
-            stApp.St = this.solviNorStatus.St;
-
-            this.solviNorStatus.ASt.Add(stApp);
-
-            //Json dell'stato
-            string serializedStatus = JsonConvert.SerializeObject(this.solviNorStatus);
 
             //URL
             string apiUri = this.URL_BASE_SOLVINORAPI + "SolviNorStatus/" + this.VHD;
@@ -346,7 +367,11 @@ namespace RensaRo
         {
             string UrlCloud2 = "http://www.league-portal.example/";
 
-            string serializedStatus = JsonConvert.SerializeObject(this.solviNorStatus);
+            string serializedStatus;
+            lock (this.statusLock)
+            {
+                serializedStatus = JsonConvert.SerializeObject(this.solviNorStatus);
+            }
 
             serializedStatus = Convert.ToBase64String(Encoding.UTF8.GetBytes(serializedStatus));
 
@@ -564,12 +589,14 @@ namespace RensaRo
                 {
                     int byteSize = 261;
 
-                    WebClient client = new WebClient();
-                    DateTime startTime = DateTime.Now;
-                    client.DownloadFile(this.URL_CHECK_INTERNET_CONNECTION, this.base_directory + "\\internetcheck");
-                    DateTime endTime = DateTime.Now;
+                    using (WebClient client = new WebClient())
+                    {
+                        DateTime startTime = DateTime.Now;
+                        client.DownloadFile(this.URL_CHECK_INTERNET_CONNECTION, this.base_directory + "\\internetcheck");
+                        DateTime endTime = DateTime.Now;
 
-                    speeds[i] = Math.Round(byteSize / (endTime - startTime).TotalSeconds);
+                        speeds[i] = Math.Round(byteSize / (endTime - startTime).TotalSeconds);
+                    }
                 }
 
                 this.connection_speed = speeds.Average();

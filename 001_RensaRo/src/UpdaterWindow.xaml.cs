@@ -78,6 +78,7 @@ namespace RensaRo
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Aggiornamento non riuscito: " + ex.Message, "ATTENZIONE");
                 this.Close();
             }
         }

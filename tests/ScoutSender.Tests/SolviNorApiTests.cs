@@ -46,6 +46,21 @@ namespace ScoutSender.Tests
             SolviNorApi right = api();
             Assert.True(right.login(right.username, right.password));
             Assert.Equal(1002, right.MatchID);
+
+            // a server that can't be reached is also no login, but the cause is written out
+            SolviNorApi unreachable = new SolviNorApi("http://127.0.0.1:" + StandIn.freePort() + "/api/v2/", "scout", "demo2026", "KEY", "DV-0001");
+            StringWriter console = new StringWriter();
+            TextWriter standardOutput = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                Assert.False(unreachable.login(unreachable.username, unreachable.password));
+            }
+            finally
+            {
+                Console.SetOut(standardOutput);
+            }
+            Assert.NotEqual("", console.ToString().Trim());
         }
 
         [Fact]
