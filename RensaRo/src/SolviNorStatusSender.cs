@@ -46,7 +46,7 @@ namespace RensaRo
         string local_mac = "";
 
         double connection_speed = 0;
-        int connection_type = 0;
+        int connection_type = SolviNorStatus.CONNECTION_TYPE_UNDEFINED;
 
         System.Threading.Timer timerSendToSolviNor;
         System.Threading.Timer timerSendToCloud2;
@@ -234,7 +234,7 @@ namespace RensaRo
                 else
                 {
                     this.solviNorStatus.LU = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffffffK");
-                    this.solviNorStatus.St = 0;
+                    this.solviNorStatus.St = AppStatus.APPCODE_STATUS_UNDEFINED;
                     stApp.Inf = "Classi del connector non avviate";
 
                     stApp.MID = "0";
@@ -564,18 +564,18 @@ namespace RensaRo
                 {
                     if (n.NetworkInterfaceType.ToString().Contains("Wireless"))
                     {
-                        this.connection_type = 1;
+                        this.connection_type = SolviNorStatus.CONNECTION_TYPE_WIFI;
                         return;
                     }
                     else
                     {
-                        this.connection_type = 2;
+                        this.connection_type = SolviNorStatus.CONNECTION_TYPE_CABLE;
                         return;
                     }
                 }
             }
 
-            this.connection_type = 0;
+            this.connection_type = SolviNorStatus.CONNECTION_TYPE_UNDEFINED;
             return;
         }
 
@@ -649,7 +649,7 @@ namespace RensaRo
                 {
                     this.local_ip = ip.ToString();
                     this.local_mac = GetMacAddress();
-                    return; ;
+                    return;
                 }
             }
 

@@ -53,23 +53,23 @@ namespace ScoutSender
             // Maps each error code to a tooltip text. A code not listed here leaves the previous
             // text showing.
             main.rensaRo.onError += delegate (object sender, int error) {
-                if (error == 1)
+                if (error == Parsing.ERROR_NO_DATAVOLLEY)
                 {
                     icon.Text = "Data Volley non attivo";
                 }
-                if (error == 2)
+                if (error == Parsing.ERROR_NO_PENDRIVE)
                 {
                     icon.Text = "Pendrive USB non inserito";
                 }
-                if (error == 3)
+                if (error == Parsing.ERROR_NO_FILE)
                 {
                     icon.Text = "File backup non trovato";
                 }
-                if (error == 5)
+                if (error == Parsing.ERROR_FILE_NOT_UPDATED)
                 {
                     icon.Text = "File backup non aggiornato";
                 }
-                if (error == 4)
+                if (error == Parsing.ERROR_SEND_DATA)
                 {
                     icon.Text = "Errore invio dati";
                 }
@@ -77,7 +77,7 @@ namespace ScoutSender
                 {
                     icon.Text = "Backup non abilitato";
                 }
-                if (error == 7)
+                if (error == Parsing.ERROR_NO_INTERNET)
                 {
                     icon.Text = "Internet assente";
                 }

@@ -129,7 +129,7 @@ namespace ScoutSender
             // imposto deviceID per i comandi
             deviceId = rensaRo.deviceId;
 
-            solviNorStatusSender = new RensaRo.SolviNorStatusSender(URL_BASE_SOLVINORAPI, rensaRo.deviceId, 3, "ScoutSender", version, "ScoutSender");
+            solviNorStatusSender = new RensaRo.SolviNorStatusSender(URL_BASE_SOLVINORAPI, rensaRo.deviceId, AppStatus.APPCODE_DATAVOLLEY, "ScoutSender", version, "ScoutSender");
             
             // set the parsing data
             solviNorStatusSender.connector = rensaRo;
@@ -199,7 +199,7 @@ namespace ScoutSender
             // per cambiare view da separate thread
             this.Dispatcher.Invoke(new Action(() => {
 
-                if (this.current_error_code == 7)
+                if (this.current_error_code == Parsing.ERROR_NO_INTERNET)
                 {
                     //imposto a VERDE ok
                     this.errorText.Width = 0;
@@ -234,7 +234,7 @@ namespace ScoutSender
 
                 switch (error_code)
                 {
-                    case 1:
+                    case Parsing.ERROR_NO_DATAVOLLEY:
                         // datavolley process error
                         html_path = ExecutableDir + "\\help\\no_datavolley_process.html";
                         this.errorText.Width = 0;
@@ -244,18 +244,18 @@ namespace ScoutSender
                         this.hideBtn.Visibility = Visibility.Visible;
                         this.barScore.Visibility = Visibility.Collapsed;
                         break;
-                    case 7:
+                    case Parsing.ERROR_NO_INTERNET:
                         // internet error !
                         html_path = ExecutableDir + "\\help\\no_internet.html";
                         this.errorText.Width = 220;
                         this.okText.Width = 0;
                         this.errorText.Text = "Internet assente";
-                        if (last_rensaro_error != 1)
+                        if (last_rensaro_error != Parsing.ERROR_NO_DATAVOLLEY)
                         {
                             this.Show();
                         }
                         break;
-                    case 2:
+                    case Parsing.ERROR_NO_PENDRIVE:
                         // usb error !
                         html_path = ExecutableDir + "\\help\\no_pendrive_found.html";
                         this.errorText.Width = 220;
@@ -264,7 +264,7 @@ namespace ScoutSender
                         //mostro la scritta di errore
                         this.Show();
                         break;
-                    case 3:
+                    case Parsing.ERROR_NO_FILE:
                         html_path = ExecutableDir + "\\help\\no_file_found.html";
                         this.errorText.Width = 220;
                         this.okText.Width = 0;
@@ -272,7 +272,7 @@ namespace ScoutSender
                         //mostro la scritta di errore
                         this.Show();
                         break;
-                    case 5:
+                    case Parsing.ERROR_FILE_NOT_UPDATED:
                         html_path = ExecutableDir + "\\help\\file_not_updated.html";
                         this.errorText.Width = 220;
                         this.okText.Width = 0;
@@ -281,7 +281,7 @@ namespace ScoutSender
                         this.Show();
                         break;
 
-                    case 4:
+                    case Parsing.ERROR_SEND_DATA:
                         html_path = ExecutableDir + "\\help\\error_send_data.html";
                         this.errorText.Width = 220;
                         this.okText.Width = 0;
@@ -308,7 +308,7 @@ namespace ScoutSender
                         this.Show();
                         break;
 
-                     case 9:
+                     case Parsing.ERROR_MATCHID:
                         html_path = ExecutableDir + "\\help\\matchid.html";
                         this.errorText.Width = 220;
                         this.okText.Width = 0;
