@@ -52,18 +52,19 @@ namespace RensaRo
                 {
                     textBox.Text = (textBox.SelectedItem as DeviceIdItem).id.ToString();
                 }
-                if (textBox.Text.ToString() == "")
+                if (textBox.Text == "")
                 {
                     System.Windows.MessageBox.Show("Selezionare una squadra per proseguire", "ATTENZIONE", System.Windows.MessageBoxButton.OK);
                     e.Cancel = true;
                     return;
                 }
-                callback(textBox.Text.ToString());
+                callback(textBox.Text);
             };
             prompt.Controls.Add(textBox);
             prompt.Controls.Add(textLabel);
             prompt.Controls.Add(imagel);
-            prompt.Controls.Add(image);            prompt.Controls.Add(confirmation);
+            prompt.Controls.Add(image);
+            prompt.Controls.Add(confirmation);
             prompt.AcceptButton = confirmation;
             using (prompt)
             {

@@ -398,7 +398,7 @@ namespace RensaRo
                     {
                         match.sendend = true;
                         match.sendend_file = fields[2];
-                        match.sendend_status = (fields[3] == "True" ? true : false) ? 1 : 0;
+                        match.sendend_status = fields[3] == "True" ? 1 : 0;
                         match.sendend_time = DateTime.Parse(fields[0]);
                     }
                 }
@@ -441,7 +441,7 @@ namespace RensaRo
                         item.date = DateTime.Parse(fields[0]);
                         item.matchID = int.Parse(fields[1]);
                         item.file = fields[2];
-                        item.result = (fields[3] == "True" ? true : false);
+                        item.result = fields[3] == "True";
                         result.Add(item);
                     }
                 }

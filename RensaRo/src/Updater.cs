@@ -17,7 +17,7 @@ namespace RensaRo
             {
                 if (version != "")
                 {
-                    return int.Parse(version.Split('.')[0].ToString());
+                    return int.Parse(version.Split('.')[0]);
                 }
                 else
                 {
@@ -31,7 +31,7 @@ namespace RensaRo
             {
                 if (version != "")
                 {
-                    return int.Parse(version.Split('.')[1].ToString());
+                    return int.Parse(version.Split('.')[1]);
                 }
                 else
                 {

@@ -95,7 +95,7 @@ namespace ScoutSender
             // imposto la versionale principale nel titolo della finestra
             AppNameLbl.Content = "ScoutSender " + version.Major.ToString()+"."+version.Minor.ToString()+"."+version.Build.ToString();
 
-            this.DataContext = (rensaRo);
+            this.DataContext = rensaRo;
 
             datavolley_path = GetDataVolleyPath();
 
@@ -394,7 +394,6 @@ namespace ScoutSender
 
         private void helpHtml_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var test = e.ChangedButton;
         }
 
         private void btnRefresh_Click(object sender, RoutedEventArgs e)
