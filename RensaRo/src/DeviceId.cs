@@ -36,39 +36,39 @@ namespace RensaRo
                 TopMost = true
             };
             PictureBox image = new PictureBox() { Left = 0, Top = 0, Width = 400, Height = 120, BackColor = System.Drawing.Color.White };
-            PictureBox imagel = new PictureBox() { Left = 118, Top = 25, Width = 145, Height = 70, ImageLocation = "belvazo.png", BackColor = System.Drawing.Color.White };
+            PictureBox logo = new PictureBox() { Left = 118, Top = 25, Width = 145, Height = 70, ImageLocation = "belvazo.png", BackColor = System.Drawing.Color.White };
             Label textLabel = new Label() { Left = 130, Top = 140, Width = 200, Text = "Seleziona dalla lista" };
-            ComboBox textBox = new ComboBox() { Left = 15, Top = 165, Width = 350, Text = deviceid };
+            ComboBox teamBox = new ComboBox() { Left = 15, Top = 165, Width = 350, Text = deviceid };
             // without the server the list is empty and the ID can still be typed
             DeviceIdItem[] devices = vhapi.getApi<DeviceIdItem[]>("Connector/DevicesList") ?? new DeviceIdItem[0];
             for (var i = 0; i < devices.Length; i++)
             {
-                textBox.Items.Add(devices[i]);
+                teamBox.Items.Add(devices[i]);
             }
             Button confirmation = new Button() { Text = "Ok", Left = 130, Width = 122 , Height=40, Top = 210, DialogResult = DialogResult.OK };
             confirmation.Click += (sender, e) => { prompt.Close(); };
             prompt.FormClosing += (sender, e) => {
-                if (textBox.SelectedItem!=null)
+                if (teamBox.SelectedItem!=null)
                 {
-                    textBox.Text = (textBox.SelectedItem as DeviceIdItem).id.ToString();
+                    teamBox.Text = (teamBox.SelectedItem as DeviceIdItem).id.ToString();
                 }
-                if (textBox.Text == "")
+                if (teamBox.Text == "")
                 {
                     System.Windows.MessageBox.Show("Selezionare una squadra per proseguire", "ATTENZIONE", System.Windows.MessageBoxButton.OK);
                     e.Cancel = true;
                     return;
                 }
-                callback(textBox.Text);
+                callback(teamBox.Text);
             };
-            prompt.Controls.Add(textBox);
+            prompt.Controls.Add(teamBox);
             prompt.Controls.Add(textLabel);
-            prompt.Controls.Add(imagel);
+            prompt.Controls.Add(logo);
             prompt.Controls.Add(image);
             prompt.Controls.Add(confirmation);
             prompt.AcceptButton = confirmation;
             using (prompt)
             {
-                return prompt.ShowDialog() == DialogResult.OK ? textBox.Text : "";
+                return prompt.ShowDialog() == DialogResult.OK ? teamBox.Text : "";
             }
         }
 

@@ -272,13 +272,13 @@ namespace RensaRo
 
                         var e = new ProgressEventArgs(_totalBytesLength);
 
-                        var totalBytesReadx = responseStream.Read(buffer, 0, buffer.Length);
-                        while (totalBytesReadx > 0)
+                        var bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+                        while (bytesRead > 0)
                         {
-                            fileStream.Write(buffer, 0, totalBytesReadx);
+                            fileStream.Write(buffer, 0, bytesRead);
 
-                            _transferredBytes += totalBytesReadx;
-                            totalBytesReadx = responseStream.Read(buffer, 0, buffer.Length);
+                            _transferredBytes += bytesRead;
+                            bytesRead = responseStream.Read(buffer, 0, buffer.Length);
 
                             e.UpdateData(_transferredBytes, _transferredPercents);
                             OnDownloadProgressChanged(e);

@@ -69,7 +69,7 @@ namespace RensaRo
 
         public UpdateResult checkUpdate()
         {
-            ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
+            ServicePointManager.ServerCertificateValidationCallback = AcceptValidCertificates;
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL_SERVER_UPDATE);
@@ -88,7 +88,7 @@ namespace RensaRo
                 return new UpdateResult();
             }
         }
-        public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public bool AcceptValidCertificates(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }

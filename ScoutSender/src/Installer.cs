@@ -34,11 +34,11 @@ namespace ScoutSender
 
             try
             {
-                string local_folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ScoutSender\\config.ini";
-                if (File.Exists(local_folder))
+                string config_file = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\ScoutSender\\config.ini";
+                if (File.Exists(config_file))
                 {
                     // Remove the config file.
-                    File.Delete(local_folder);
+                    File.Delete(config_file);
                 }
             }
             catch
@@ -46,7 +46,7 @@ namespace ScoutSender
 
             }
             // vogliamo far ripartire il programma
-            Process FindApp = new Process
+            Process restartApp = new Process
             {
                 StartInfo =
                 {
@@ -54,7 +54,7 @@ namespace ScoutSender
                     WorkingDirectory = Path.GetDirectoryName(Context.Parameters["AssemblyPath"])
                 }
             };
-            FindApp.Start();
+            restartApp.Start();
         }
 
         private void InitializeComponent()

@@ -519,7 +519,7 @@ namespace ScoutSender
         private void setSource(int sourcetype, string path = "")
         {
             // reset checkboxes
-            btnChangeFile.IsChecked = false;
+            toggleFolderCheck.IsChecked = false;
             toggleUSBCheck.IsChecked = false;
 
             if (sourcetype == 1)
@@ -536,7 +536,7 @@ namespace ScoutSender
                 }
                 rensaRo.staticFolderPath = path;
                 rensaRo.scanFolder(rensaRo.staticFolderPath);
-                btnChangeFile.IsChecked = true;
+                toggleFolderCheck.IsChecked = true;
             }
         }
 

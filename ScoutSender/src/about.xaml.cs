@@ -16,10 +16,10 @@ namespace ScoutSender
         /// <summary>
         /// Needs the Parsing instance to show the device ID and to send logs.
         /// </summary>
-        public about(Parsing lc)
+        public about(Parsing parsing)
         {
             InitializeComponent();
-            rensaRo = lc;
+            rensaRo = parsing;
             Version ver = Assembly.GetExecutingAssembly().GetName().Version;
             this.verLbl.Content = "ver. " + ver.Major.ToString() + '.' + ver.Minor.ToString() + '.' + ver.Build.ToString();
             this.deviceIdLabel.Content = "Device ID: " + rensaRo.deviceId;
