@@ -216,10 +216,7 @@ namespace ScoutSender
 
         private void rensaRoErrorEvent(object sender, int error_code)
         {
-            // cartella attuale
-            string Local_dir = System.IO.Directory.GetCurrentDirectory();
             string ExecutableDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            Uri baseUri = new Uri(Local_dir);
             // per cambiare view da separate thread
             this.Dispatcher.Invoke(new Action(() => {
 
